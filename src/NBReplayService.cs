@@ -1,0 +1,8 @@
+public enum NBReplayService {
+	/// <summary>
+	/// None is 0, the default for unset fields of this type.
+	/// </summary>
+	None,
+	Kamcord,
+	Everyplay
+}
