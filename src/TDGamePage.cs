@@ -38,7 +38,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 	public static bool guildMode = false;
 	public static TDGamePage instance;
 	
-	public static collisionBox tip = null;
+	public static collisionBox tip;
 	public static TDCharacterDir tipSwipe = TDCharacterDir.None;
 	public static TDAnim tipAnim = null;
 	public static TDAnim swipeAnim = null;
@@ -425,7 +425,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 						// Pack members must move, so idle or rotating types are rerolled, and type
 						// 8 may appear at most once per pack. If the enemy list holds only such
 						// types this loop never ends.
-						while(mob.moveType == TDMovementType.Idle || mob.moveType == TDMovementType.Rotate || (mob.typeId == 8 && shamanCt > 0))
+						while(mob.moveType == TDMovementType.None || mob.moveType == TDMovementType.Rotate || (mob.typeId == 8 && shamanCt > 0))
 						{
 							enemyId = guildMode ? _eventClient.currentEvent.enemyIds[UnityEngine.Random.Range(0,_eventClient.currentEvent.enemyIds.Count)] : box0.enemyIds[UnityEngine.Random.Range(0,box0.enemyIds.Count)];
 							mob = new TDCharacter(TDCharacterType.Enemy, enemyId);
@@ -1057,7 +1057,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 			//handle leader, this will make followers stay config'd distance from leader
 			if (partySize > 1)
 			{
-				while(current.moveType == TDMovementType.Idle || current.moveType == TDMovementType.Rotate)
+				while(current.moveType == TDMovementType.None || current.moveType == TDMovementType.Rotate)
 				{
 					enemyId = _eventClient.currentEvent.enemyIds[UnityEngine.Random.Range(0,_eventClient.currentEvent.enemyIds.Count)];
 					current = new TDCharacter(TDCharacterType.Enemy, enemyId);
@@ -1354,7 +1354,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 		bool unlocked = LeaveGamePage();
 		
 		Dictionary<string, object> dict = new Dictionary<string, object>();
-		TDGame.instance.GoToPage(guildMode ? TDPageType.GuildPage : TDPageType.MapPage, dict);
+		TDGame.instance.GoToPage(guildMode ? TDPageType.ArenaPage : TDPageType.PartySelect, dict);
 		
 		if (unlocked) NBSoundManager.PlaySound("hero_unlock", 2);
 		NBSoundManager.PlayMusic("title");

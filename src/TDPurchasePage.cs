@@ -34,7 +34,7 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface {
 	private int numTabs = 3;
 	private int numBtns = 4;
 
-	public TDPurchasePage(int index = 0) : base() {
+	public TDPurchasePage(int index = 0) : base(null) {
 		_selectIndex = index;
 		TDGame.Log("TDPurchasePage()");
 	}

@@ -287,6 +287,7 @@ public class TDResultPage : TDPage
 		{
 			FSprite line = new FSprite("stage_road");
 			_stageLines.Add(line);
+			this.AddChild(line);
 		}
 		
 		curDot = null;
@@ -326,6 +327,7 @@ public class TDResultPage : TDPage
 			}
 			
 			_stageDots.Add(dot);
+			this.AddChild(dot);
 		}
 		
 		// A statue of the hero unlocked at this room is shown only if that hero is not unlocked
@@ -336,6 +338,7 @@ public class TDResultPage : TDPage
 			int newHeroId = TDGame.heroUnlockedAtStage[TDGame.roomLevel];
 			
 			statue = new FSprite("hero"+newHeroId+"_d2");
+			this.AddChild(statue);
 			
 			Tween animBadge1 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1.25f) );
 			Tween animBadge2 = new Tween(statue, 0.5f, new TweenConfig().floatProp("scale", 1.0f) );
