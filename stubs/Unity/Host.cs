@@ -101,7 +101,7 @@ namespace UnityEngine
         {
             string[] a = line.Trim().Split(' ', 2);
             string arg = a.Length > 1 ? a[1] : string.Empty;
-            float[] n = a[0] == "type" ? null : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+            float[] n = a[0] == "type" || a[0] == "key" ? null : arg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             switch (a[0])
             {
