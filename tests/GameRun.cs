@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +36,10 @@ public class GameRun
     /// <summary>Starts the player again on the same PlayerPrefs, as a new launch of the game.</summary>
     public GameRun Restart()
     {
+        // A new launch starts with the statics a process starts with.
+        NBUtils.inputBlocked = false;
+        foreach (string f in new[] { "_sfxMuted", "_musicMuted" })
+            typeof(NBSoundManager).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         player = new Player("Futile", "TDGame");
         return Frames(30);
     }
