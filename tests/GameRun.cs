@@ -38,6 +38,7 @@ public class GameRun
     {
         // A new launch starts with the statics a process starts with.
         NBUtils.inputBlocked = false;
+        TDGame.lastCharIndex = 0;
         foreach (string f in new[] { "_sfxMuted", "_musicMuted" })
             typeof(NBSoundManager).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         player = new Player("Futile", "TDGame");

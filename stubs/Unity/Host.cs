@@ -141,7 +141,8 @@ namespace UnityEngine
             return !Host.quit;
         }
 
-        /// <summary>Every visible node of every stage in draw order, with its position on screen.</summary>
+        /// <summary>Every visible node of every stage in draw order, with its position on screen (the
+        /// centre of a sprite or label).</summary>
         public static string Screen()
         {
             StringBuilder sb = new StringBuilder();
@@ -152,7 +153,9 @@ namespace UnityEngine
         static void Describe(FNode node, int depth, StringBuilder sb)
         {
             if (!node.isVisible) return;
-            Vector2 p = node.LocalToGlobal(new Vector2(0, 0));
+            // Sprites and labels are placed by their visible centre, so the point can be tapped.
+            Rect r = node is FSprite sp ? sp.textureRect : node is FLabel lb ? lb.textRect : new Rect(0, 0, 0, 0);
+            Vector2 p = node.LocalToGlobal(new Vector2(r.x + r.width / 2, r.y + r.height / 2));
             string what = node is FLabel l ? "\"" + l.text.Replace("\n", "\\n") + "\""
                 : node is FSprite s ? s.element.name : node is FStage st ? st.name : string.Empty;
             sb.Append(new string(' ', depth * 2)).Append(node.GetType().Name).Append(' ').Append(what)
