@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -83,4 +84,34 @@ public class GameRun
         return this;
     }
 
+
+    /// <summary>Steers the party as a player would: away from the walls, else towards the nearest
+    /// enemy or, once the room is empty, what is left on the floor; until the condition holds.</summary>
+    public GameRun SteerUntil(Func<bool> done, int maxFrames = 20000)
+    {
+        FieldInfo enemiesField = typeof(TDGamePage).GetField("_enemies", BindingFlags.NonPublic | BindingFlags.Instance);
+        for (int f = 0; f < maxFrames && !done(); f++)
+        {
+            TDGamePage page = TDGamePage.instance;
+            TDCharacter c = page == null || TDGamePage.paused || TDGamePage._gameOver ? null : page._mainChar;
+            string key = null;
+            if (c != null)
+            {
+                bool vertical = c.facing == TDCharacterDir.Up || c.facing == TDCharacterDir.Down;
+                if ((c.facing == TDCharacterDir.Right && c.x > 900) || (c.facing == TDCharacterDir.Left && c.x < 124)) key = c.y < -384 ? "UpArrow" : "DownArrow";
+                else if ((c.facing == TDCharacterDir.Up && c.y > -124) || (c.facing == TDCharacterDir.Down && c.y < -644)) key = c.x < 512 ? "RightArrow" : "LeftArrow";
+                else
+                {
+                    List<FNode> targets = ((List<TDCharacter>)enemiesField.GetValue(page)).Where(e => e.isAlive()).Cast<FNode>().ToList();
+                    FContainer loot = c.map.lootContainer;
+                    for (int i = 0; i < loot.GetChildCount(); i++) targets.Add(loot.GetChildAt(i));
+                    FNode t = targets.OrderBy(n => Math.Abs(n.x - c.x) + Math.Abs(n.y - c.y)).FirstOrDefault();
+                    if (t != null && vertical && Math.Abs(t.x - c.x) > 8) key = t.x > c.x ? "RightArrow" : "LeftArrow";
+                    else if (t != null && !vertical && Math.Abs(t.y - c.y) > 8) key = t.y > c.y ? "UpArrow" : "DownArrow";
+                }
+            }
+            if (key != null) Do("key " + key); else Frames(1);
+        }
+        return this;
+    }
 }
