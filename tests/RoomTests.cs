@@ -50,7 +50,8 @@ public class RoomTests
         GameRun g = InRoom();
         g.Frames(600);
         Assert.True(TDGamePage._gameOver);
-        Assert.True(g.Shows("\" Ulrich tried to knock down a tree.\"") && g.Shows("death_bg") && g.Shows("\"Best: 0\""));
+        // Running straight on meets the wall, unless an enemy gets in the way first.
+        Assert.True(g.Shows("\" Ulrich " + TDGamePage.deathMessage + "\"") && g.Shows("death_bg") && g.Shows("\"Best: 0\""));
         g.Tap("button_retry").Frames(2).Page<TDResultPage>();
         Assert.Equal(2, TDGame.crystals);
         Assert.Equal(new List<int> { 1 }, TDGame.party);
