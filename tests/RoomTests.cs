@@ -80,4 +80,28 @@ public class RoomTests
         Assert.Equal(2, TDGame.roomLevel);
         Assert.Equal(25, TDGame.mobs);
     }
+
+    [Fact]
+    public void ALevelUpDialogShowsWhenTheLeadersXPReachesALevel()
+    {
+        GameRun g = new GameRun();
+        PlayerPrefs.SetString("heroxp", "499");
+        PlayerPrefs.SetInt("tutcomplete", 1);
+        g.Restart().Tap("button_play").Frames(2).Tap("button_play").Frames(2).Tap("button_play").Frames(2);
+        TDGame.mobs = 1;
+        g.Frames(600).Tap("Back");
+        Assert.Equal("Congratulations!\nUlrich has reached level 1!", TDDialogQueue.currentDialog()._msgLbl.text);
+        Assert.Equal(1, TDGame.LevelForHero(1));
+    }
+
+    [Fact]
+    public void OnATouchPlatformASwipeTurnsTheParty()
+    {
+        GameRun g = InRoom();
+        Application.platform = RuntimePlatform.Android;
+        g.Frames(10).Do("swipe 0 0 0 40");
+        Assert.Equal(TDCharacterDir.Up, TDGamePage.instance._mainChar.facing);
+        g.Do("swipe 0 0 -40 0");
+        Assert.Equal(TDCharacterDir.Left, TDGamePage.instance._mainChar.facing);
+    }
 }
