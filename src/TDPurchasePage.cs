@@ -496,7 +496,7 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface {
 
 			// Mirror of the up rule: stepping down from the lowest visible pack button skips the
 			// hidden fourth slot and lands on 0, the back button.
-			if ((_btnLvlIdx == 3 && !_hasAd && _selectIndex == 0) || (_btnLvlIdx == 3 && _selectIndex > 0) || (_btnLvlIdx == 2 && _selectIndex == 0)) {
+			if ((_btnLvlIdx == 3 && !_hasAd && _selectIndex == 0) || (_btnLvlIdx == 3 && _selectIndex > 0) || _btnLvlIdx == 2) {
 				_btnLvlIdx = 1;
 			}
 
