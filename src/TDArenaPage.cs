@@ -67,7 +67,8 @@ public class TDArenaPage : TDPage
 		_eventClient.SignalEventPageReady += HandlePageReady;
 
 		_eventClient.checkForEventIfNeeded();
-		_eventClient.getEventLB(TDEventLBType.CrewEvent, HandleLeaderboard);
+		// Ranks and boards are asked for on every visit, so they show the latest runs.
+		_eventClient.downloadDynamicLB();
 		_eventClient.checkForRewardIfNeeded();
 	}
 
@@ -86,7 +87,7 @@ public class TDArenaPage : TDPage
 		if (registered)
 		{
 			_statusLbl.text = "Loading the arena...";
-			_eventClient.getEventLB(TDEventLBType.CrewEvent, HandleLeaderboard);
+			_eventClient.downloadDynamicLB();
 		}
 		else
 		{

@@ -28,6 +28,8 @@ public class GameRun
         prefs = prefsFile ?? Path.Combine(Path.GetTempPath(), "td-test-" + Guid.NewGuid().ToString("N") + ".json");
         Environment.SetEnvironmentVariable("TD_PREFS", prefs);
         Environment.SetEnvironmentVariable("TD_RESOURCES", Path.Combine(Root, "Resources"));
+        // The event hosts point at this machine, where nothing answers unless a test starts the server.
+        Environment.SetEnvironmentVariable("TD_WWW_BASE", "http://127.0.0.1:1");
         Application.platform = RuntimePlatform.LinuxPlayer;
         AppStore.SetPaidForTests(false);
         Console.SetOut(log);
