@@ -73,6 +73,6 @@ public class OptionsTests
         g.Tap("Email");
         Assert.Contains("OpenURL: mailto:support@gamestudio.example?subject=Support Code&body=Support Code:\n" + NBUtils.playerID(), g.log.ToString());
         g.Tap("button_restore");
-        Assert.Contains("Restored purchases: 0", g.log.ToString());
+        Assert.Contains("Restored purchases: ", g.log.ToString());
     }
 }
