@@ -8,8 +8,6 @@ using UnityEngine;
 /// </summary>
 public class TDArenaPage : TDPage
 {
-	FSprite _bg;
-	FSprite _tlCorner, _trCorner, _blCorner, _brCorner;
 	TDButton _backButton;
 	TDButton _playButton;
 	FLabel _statusLbl;
@@ -28,16 +26,7 @@ public class TDArenaPage : TDPage
 
 	public override void Start()
 	{
-		_bg = new FSprite("bg_gradient");
-		AddChild(_bg);
-		_tlCorner = new FSprite("corner_topleft");
-		AddChild(_tlCorner);
-		_trCorner = new FSprite("corner_topright");
-		AddChild(_trCorner);
-		_blCorner = new FSprite("corner_bottomleft");
-		AddChild(_blCorner);
-		_brCorner = new FSprite("corner_bottomright");
-		AddChild(_brCorner);
+		AddFrame();
 
 		_backButton = new TDButton("button_back");
 		AddChild(_backButton);
@@ -143,18 +132,7 @@ public class TDArenaPage : TDPage
 
 	void DoLayout()
 	{
-		_bg.anchorX = 0;
-		_bg.x = -Futile.screen.halfWidth;
-		_bg.scaleY = Futile.screen.height / _bg.textureRect.height;
-		_bg.scaleX = Futile.screen.width / _bg.textureRect.width;
-		_tlCorner.SetAnchor(0, 1);
-		_tlCorner.SetPosition(-Futile.screen.halfWidth, Futile.screen.halfHeight);
-		_trCorner.SetAnchor(1, 1);
-		_trCorner.SetPosition(Futile.screen.halfWidth, Futile.screen.halfHeight);
-		_blCorner.SetAnchor(0, 0);
-		_blCorner.SetPosition(-Futile.screen.halfWidth, -Futile.screen.halfHeight);
-		_brCorner.SetAnchor(1, 0);
-		_brCorner.SetPosition(Futile.screen.halfWidth, -Futile.screen.halfHeight);
+		LayoutFrame();
 
 		_guildLbl.y = Futile.screen.halfHeight - 20;
 		_ranksLbl.y = _guildLbl.y - 16;

@@ -15,8 +15,6 @@ public class TDShopPage : TDPage
 	static int[] _powerupPrices = { 250, 500, 1000, 2000, 4000 };
 	static int[][] _prices = { _powerupPrices, _powerupPrices, _powerupPrices, _powerupPrices, _powerupPrices, _powerupPrices, _powerupPrices, new int[] { 2500 }, new int[] { 5000 } };
 
-	FSprite _bg;
-	FSprite _tlCorner, _trCorner, _blCorner, _brCorner;
 	TDButton _backButton;
 	TDGemLabel _gemLabel;
 	FLabel _title;
@@ -60,17 +58,7 @@ public class TDShopPage : TDPage
 
 	public override void Start()
 	{
-		_bg = new FSprite("bg_gradient");
-		AddChild(_bg);
-
-		_tlCorner = new FSprite("corner_topleft");
-		AddChild(_tlCorner);
-		_trCorner = new FSprite("corner_topright");
-		AddChild(_trCorner);
-		_blCorner = new FSprite("corner_bottomleft");
-		AddChild(_blCorner);
-		_brCorner = new FSprite("corner_bottomright");
-		AddChild(_brCorner);
+		AddFrame();
 
 		_title = new FLabel("TDGameFont", "Upgrades");
 		AddChild(_title);
@@ -121,19 +109,7 @@ public class TDShopPage : TDPage
 
 	void DoLayout()
 	{
-		_bg.anchorX = 0;
-		_bg.x = -Futile.screen.halfWidth;
-		_bg.scaleY = Futile.screen.height / _bg.textureRect.height;
-		_bg.scaleX = Futile.screen.width / _bg.textureRect.width;
-
-		_tlCorner.SetAnchor(0, 1);
-		_tlCorner.SetPosition(-Futile.screen.halfWidth, Futile.screen.halfHeight);
-		_trCorner.SetAnchor(1, 1);
-		_trCorner.SetPosition(Futile.screen.halfWidth, Futile.screen.halfHeight);
-		_blCorner.SetAnchor(0, 0);
-		_blCorner.SetPosition(-Futile.screen.halfWidth, -Futile.screen.halfHeight);
-		_brCorner.SetAnchor(1, 0);
-		_brCorner.SetPosition(Futile.screen.halfWidth, -Futile.screen.halfHeight);
+		LayoutFrame();
 
 		_gemLabel.x = -_gemLabel.width / 2;
 		_gemLabel.y = Futile.screen.halfHeight - 8;
