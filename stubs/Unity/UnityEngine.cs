@@ -227,11 +227,11 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Set(key, value); }
         public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
+        public static float GetFloat(string key, float defaultValue = 0) { return !Values.TryGetValue(key, out object v) ? defaultValue : v is float f ? f : v is int i ? i : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void Save() { File.WriteAllText(_path, JsonSerializer.Serialize(Values)); }
+        public static void Save() { string json = JsonSerializer.Serialize(Values); File.WriteAllText(_path, json); }
     }
 
     public class TextAsset : Object
