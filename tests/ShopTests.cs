@@ -51,6 +51,23 @@ public class ShopTests
     }
 
     [Fact]
+    public void ABoughtPowerUpCanDropInTheNextRun()
+    {
+        GameRun g = WithGems(300);
+        g.Tap("button_shop").Frames(2).Tap("Bomb 0/5\\n250 gems").Tap("Upgrade");
+        g.Tap("button_back").Frames(2).Tap("button_play").Frames(2).Tap("button_play").Frames(2).Tap("button_play").Frames(2);
+        TDMap map = TDGamePage.instance._mainChar.map;
+        for (int i = 0; i < 300; i++)
+        {
+            TDCharacter rat = new TDCharacter(TDCharacterType.Enemy, 1);
+            rat.SetPosition(100 + i, -100);
+            map.AddCharacter(rat);
+            rat.ApplyDamage(9999);
+        }
+        Assert.Contains(Enumerable.Range(0, map.lootContainer.GetChildCount()).Select(i => ((TDLoot)map.lootContainer.GetChildAt(i)).type), t => t == TDLootType.PupBomb);
+    }
+
+    [Fact]
     public void TheGameOverShopButtonShowsTheAffordableCount()
     {
         GameRun g = WithGems(300);
