@@ -148,7 +148,7 @@ namespace UnityEngine
     public enum KeyCode
     {
         None, Return, KeypadEnter, Escape, Backspace, Space, UpArrow, DownArrow, LeftArrow, RightArrow,
-        W, A, S, D, X, U, LeftShift, RightShift, JoystickButton0, JoystickButton1
+        X, U, LeftShift, RightShift
     }
 
     public static class Input
