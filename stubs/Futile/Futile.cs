@@ -183,7 +183,6 @@ public class FNode
     public bool isVisible { get { return _isVisible; } set { _isVisible = value; } }
     public FContainer container { get { return _container; } }
     public FStage stage { get { return _stage; } set { _stage = value; } }
-    public bool isOnStage { get { return _isOnStage; } }
 
     public void SetPosition(float newX, float newY) { _x = newX; _y = newY; }
     public void SetPosition(Vector2 p) { _x = p.x; _y = p.y; }
@@ -262,24 +261,12 @@ public class FContainer : FNode
         }
     }
 
-    public void AddChildAtIndex(FNode node, int newIndex)
-    {
-        AddChild(node);
-        _childNodes.Remove(node);
-        _childNodes.Insert(Math.Min(newIndex, _childNodes.Count), node);
-    }
-
     public void RemoveChild(FNode node)
     {
         if (!_childNodes.Contains(node)) return;
         if (_isOnStage) node.HandleRemovedFromStage();
         _childNodes.Remove(node);
         node.HandleRemovedFromContainer();
-    }
-
-    public void RemoveAllChildren()
-    {
-        foreach (FNode n in _childNodes.ToList()) RemoveChild(n);
     }
 
     public int GetChildCount() { return _childNodes.Count; }

@@ -125,7 +125,6 @@ namespace UnityEngine
                     {
                         TouchScreenKeyboard.current.text = arg;
                         TouchScreenKeyboard.current.done = true;
-                        TouchScreenKeyboard.current.active = false;
                     }
                     Host.Frame();
                     break;

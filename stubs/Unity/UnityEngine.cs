@@ -86,7 +86,6 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public override string ToString() { return "(" + x + ", " + y + ")"; }
     }
 
     public struct Color
@@ -349,7 +348,6 @@ namespace UnityEngine
         public static TouchScreenKeyboard current;
         public string text;
         public bool done;
-        public bool active = true;
 
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default)
         {
