@@ -12,9 +12,9 @@ public static class NBUtils
 {
 	public static bool inputBlocked = false;
 
-	static bool KeyDown(bool readWhileBlocked, KeyCode key, KeyCode alt)
+	static bool KeyDown(bool readWhileBlocked, params KeyCode[] keys)
 	{
-		return (!inputBlocked || readWhileBlocked) && (Input.GetKeyDown(key) || Input.GetKeyDown(alt));
+		return (!inputBlocked || readWhileBlocked) && Array.Exists(keys, Input.GetKeyDown);
 	}
 
 	public static bool selectSelected(bool readWhileBlocked = false)
@@ -29,22 +29,22 @@ public static class NBUtils
 
 	public static bool leftSelected(bool readWhileBlocked = false)
 	{
-		return KeyDown(readWhileBlocked, KeyCode.LeftArrow, KeyCode.LeftArrow);
+		return KeyDown(readWhileBlocked, KeyCode.LeftArrow);
 	}
 
 	public static bool rightSelected(bool readWhileBlocked = false)
 	{
-		return KeyDown(readWhileBlocked, KeyCode.RightArrow, KeyCode.RightArrow);
+		return KeyDown(readWhileBlocked, KeyCode.RightArrow);
 	}
 
 	public static bool upSelected(bool readWhileBlocked = false)
 	{
-		return KeyDown(readWhileBlocked, KeyCode.UpArrow, KeyCode.UpArrow);
+		return KeyDown(readWhileBlocked, KeyCode.UpArrow);
 	}
 
 	public static bool downSelected(bool readWhileBlocked = false)
 	{
-		return KeyDown(readWhileBlocked, KeyCode.DownArrow, KeyCode.DownArrow);
+		return KeyDown(readWhileBlocked, KeyCode.DownArrow);
 	}
 
 	/// <summary>True when no direction is held, so the next push counts as a new step.</summary>
