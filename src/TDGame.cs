@@ -101,6 +101,17 @@ public class TDGame : MonoBehaviour
 		}
 	}
 
+	// Gems, tokens and XP that a page changes without saving are kept when the app is left or closed.
+	void OnApplicationPause(bool paused)
+	{
+		if (paused) SaveGameData();
+	}
+
+	void OnApplicationQuit()
+	{
+		SaveGameData();
+	}
+
 	public void GoToPage(TDPageType type, Dictionary<string, object> args)
 	{
 		_nextPageType = type;

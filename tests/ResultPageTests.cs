@@ -52,6 +52,17 @@ public class ResultPageTests
     }
 
     [Fact]
+    public void TheRefundAtRoomOneIsKeptWhenTheGameCloses()
+    {
+        GameRun g = AtResultPage();
+        g.Tap("button_addhero").Tap("Add Hero").Key("Escape").Frames(2).Page<TDPartySelectPage>();
+        Assert.Equal(3, TDGame.crystals);
+        Host.End();
+        g.Restart();
+        Assert.Equal(3, TDGame.crystals);
+    }
+
+    [Fact]
     public void ASavedRunResumesOnTheResultPage()
     {
         GameRun g = AtResultPage();

@@ -11,5 +11,7 @@ public static class Program
         while ((line = Console.ReadLine()) != null && player.Execute(line))
         {
         }
+        // The app closes: at Application.Quit or the end of the input.
+        Host.End();
     }
 }

@@ -61,6 +61,13 @@ namespace UnityEngine
             return true;
         }
 
+        /// <summary>Closes the app as Unity does: OnApplicationQuit on each component that has started.</summary>
+        public static void End()
+        {
+            foreach (MonoBehaviour mb in started.ToList()) Call(mb, "OnApplicationQuit");
+            started.Clear();
+        }
+
         public static void Frame()
         {
             Time.deltaTime = FrameTime * Time.timeScale;
