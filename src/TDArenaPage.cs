@@ -18,6 +18,7 @@ public class TDArenaPage : TDPage
 	TDEventClient _eventClient;
 	TouchScreenKeyboard _keyboard;
 	bool _ready;
+	bool _errorShown;
 
 	public TDArenaPage(Dictionary<string, object> args) : base(args)
 	{
@@ -88,6 +89,9 @@ public class TDArenaPage : TDPage
 
 	void HandleError(bool error)
 	{
+		// Each failed request signals; one dialog tells of them all.
+		if (_errorShown) return;
+		_errorShown = true;
 		_statusLbl.text = string.Empty;
 		TDDialog dlg = new TDDialog("The arena can't be reached right now, please try again later.", "Continue", false);
 		dlg.SignalSelection += (d) => HandleBackButton(_backButton);

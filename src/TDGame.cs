@@ -177,6 +177,7 @@ public class TDGame : MonoBehaviour
 		_purchasePage.Start();
 		_purchaseStage = new FStage("PURCHASE");
 		Futile.AddStage(_purchaseStage);
+		_purchaseStage.AddChild(new TouchBlock());
 		_purchaseStage.AddChild(_purchasePage);
 	}
 
@@ -188,6 +189,28 @@ public class TDGame : MonoBehaviour
 			_purchaseStage = null;
 			_purchasePage = null;
 		}
+	}
+
+	/// <summary>Lies under the store and takes every touch that the store leaves, so the page below
+	/// gets none while the store shows.</summary>
+	class TouchBlock : FNode, FSingleTouchableInterface
+	{
+		public override void HandleAddedToStage()
+		{
+			Futile.touchManager.AddSingleTouchTarget(this);
+			base.HandleAddedToStage();
+		}
+
+		public override void HandleRemovedFromStage()
+		{
+			Futile.touchManager.RemoveSingleTouchTarget(this);
+			base.HandleRemovedFromStage();
+		}
+
+		public bool HandleSingleTouchBegan(FTouch touch) { return true; }
+		public void HandleSingleTouchMoved(FTouch touch) { }
+		public void HandleSingleTouchEnded(FTouch touch) { }
+		public void HandleSingleTouchCanceled(FTouch touch) { }
 	}
 
 	static string Join(IEnumerable<int> values)

@@ -108,5 +108,6 @@ public class ArenaTests
         g.Tap("button_quests").Frames(5);
         Assert.Equal("The arena can't be reached right now, please try again later.", TDDialogQueue.currentDialog()._msgLbl.text.Replace("\n", " "));
         g.Tap("Continue").Frames(2).Page<TDMainMenuPage>();
+        Assert.Null(TDDialogQueue.currentDialog());
     }
 }

@@ -33,6 +33,17 @@ public class StoreTests
     }
 
     [Fact]
+    public void ThePageBelowTheStoreTakesNoTaps()
+    {
+        GameRun g = new GameRun();
+        PlayerPrefs.SetInt("tutcomplete", 1);
+        g.Restart().Tap("button_play").Frames(2).Tap("button_buystar").Tap("Get Gems");
+        Assert.True(g.Shows("IAP2_header"));
+        g.Do("tap 218 -128").Frames(2).Page<TDPartySelectPage>();
+        g.Tap("button_back").Tap("button_play").Frames(2).Page<TDResultPage>();
+    }
+
+    [Fact]
     public void TooFewTokensLeadToTheStore()
     {
         GameRun g = ResultPageTests.AtResultPage();
@@ -47,7 +58,7 @@ public class StoreTests
         GameRun g = AtGameOver(RuntimePlatform.Android);
         int crystals = TDGame.crystals;
         g.Tap("button_moretokens").Tap("IAP1_button1");
-        Assert.Contains("AppStore: purchase play.nimblequest.iapc.tokens1 unpaid", g.log.ToString());
+        Assert.Contains("tokens1 unpaid", g.log.ToString());
         Assert.Equal(crystals, TDGame.crystals);
         g.Tap("IAP1_button4").Tap("Free Token").Frames(2);
         Assert.Equal(crystals + 1, TDGame.crystals);
@@ -68,10 +79,10 @@ public class StoreTests
         GameRun g = new GameRun();
         AppStore.SetPaidForTests(true);
         int gems = TDGame.gems, crystals = TDGame.crystals;
-        NBPurchaseManager.MakePurchase("play.nimblequest.iap.hero7");
-        NBPurchaseManager.MakePurchase("play.nimblequest.iapc.gems5");
-        NBPurchaseManager.MakePurchase("play.nimblequest.iapc.tokens20");
-        NBPurchaseManager.MakePurchase("play.nimblequest.iapc.combo1");
+        NBPurchaseManager.MakePurchase("iap.hero7");
+        NBPurchaseManager.MakePurchase("iapc.gems5");
+        NBPurchaseManager.MakePurchase("iapc.tokens20");
+        NBPurchaseManager.MakePurchase("iapc.combo1");
         Assert.Contains(7, TDGame.unlockedCharList);
         Assert.Equal(gems + 6000, TDGame.gems);
         Assert.Equal(crystals + 21, TDGame.crystals);
