@@ -9,7 +9,6 @@ public class TDPartyLabel : FContainer
 	private int _count = -1;
 	private FSprite _icon;
 	private FSprite[] _digits;
-	private float _width;
 
 	public TDPartyLabel(int count)
 	{
@@ -40,7 +39,7 @@ public class TDPartyLabel : FContainer
 		if (newCount == _count) return;
 		_count = newCount;
 		string digits = newCount.ToString();
-		_width = _icon.width + _icon.width / 8;
+		float width = _icon.width + _icon.width / 8;
 		for (int i = 0; i < _digits.Length; ++i)
 		{
 			FSprite digit = _digits[i];
@@ -48,15 +47,10 @@ public class TDPartyLabel : FContainer
 			if (digit.isVisible)
 			{
 				digit.element = Futile.atlasManager.GetElementWithName("score_" + digits[i]);
-				digit.x = _width;
-				_width += digit.element.sourceSize.x;
+				digit.x = width;
+				width += digit.element.sourceSize.x;
 			}
 		}
-	}
-
-	public float width
-	{
-		get { return _width; }
 	}
 
 	public float height
