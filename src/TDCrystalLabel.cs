@@ -48,7 +48,7 @@ public class TDCrystalLabel : FContainer
         // Equal scores return early, so the sprites keep their current layout.
         if (newScore == _score) return; //don't recalcualte width/pos unnecessarily
         _score = newScore;
-        int divisor = 10;
+        long divisor = 10;
         // Finds the first power of ten above the score, e.g. 4071 stops at 10000, which becomes
         // 1000 below.
         while ((newScore >= divisor) && (divisor <= Mathf.Pow(10.0f, _maxDigits)))
@@ -68,10 +68,10 @@ public class TDCrystalLabel : FContainer
                 digit.isVisible = true; // Show digit sprite
                 // Whole division by the divisor, e.g. 4071 with 1000 gives 4, then 71 remains for
                 // the next divisor of 100.
-                int digitValue = (((int)newScore) - ((int)newScore) % divisor) / divisor; // Get the current digit for the divisor
+                int digitValue = (int)((((int)newScore) - ((int)newScore) % divisor) / divisor); // Get the current digit for the divisor
                 if (digitValue >= 0 && digitValue < 10)
                     digit.element = Futile.atlasManager.GetElementWithName(string.Concat("crystalnum_", digitValue, ""));
-                newScore %= divisor; // Move to the next divisor
+                newScore = (int)(newScore % divisor); // Move to the next divisor
                 divisor /= 10;
                 digit.x = _width;
                 // Each digit advances the running width by its own sprite size, so narrow digits

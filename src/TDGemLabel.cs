@@ -40,7 +40,7 @@ public class TDGemLabel : FContainer
 	{
 		if(newScore == _score) return;
 		_score = newScore;
-		int factor = 10;
+		long factor = 10;
 		
 		// Grows factor to the first power of ten above the score, e.g. 4072 gives 10000, so after
 		// the division below it is 1000, the place of the leading digit.
@@ -64,14 +64,14 @@ public class TDGemLabel : FContainer
 			if (factor > 0)
 			{
 				digit.isVisible = true;
-				int value = (newScore-newScore%factor)/factor;
+				int value = (int)((newScore-newScore%factor)/factor);
 			
 				if(value >= 0 && value < 10)
 				{
 					digit.element = Futile.atlasManager.GetElementWithName("gems_" + value + "");
 				}
 				
-				newScore = newScore % factor;
+				newScore = (int)(newScore % factor);
 				factor /= 10;
 				// Each digit starts where the previous one ended, because digit images differ in
 				// width.

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -26,6 +28,18 @@ public class PartySelectTests
         g.Tap("button_help");
         Assert.StartsWith("Ulrich is an outcast knight", TDDialogQueue.currentDialog()._msgLbl.text);
         g.Tap("OK").Tap("button_back").Frames(2).Page<TDMainMenuPage>();
+    }
+
+    [Fact]
+    public void GemAndTokenCountsOfOverABillionShowEveryDigit()
+    {
+        GameRun g = new GameRun();
+        PlayerPrefs.SetInt("tutcomplete", 1);
+        PlayerPrefs.SetInt("gems", 1000000000);
+        PlayerPrefs.SetInt("crystals", 1234567890);
+        string screen = g.Restart().Tap("button_play").Frames(2).Screen();
+        Assert.Equal("1000000000", string.Concat(Regex.Matches(screen, @"gems_(\d) ").Select(m => m.Groups[1].Value)));
+        Assert.Equal("1234567890", string.Concat(Regex.Matches(screen, @"crystalnum_(\d) ").Select(m => m.Groups[1].Value)));
     }
 
     [Fact]
