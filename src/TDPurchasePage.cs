@@ -467,8 +467,11 @@ public class TDPurchasePage : TDPage, FSingleTouchableInterface {
 				b.sprite.color = Color.grey;
 			}
 
-			// Level 1 is the fourth button, used only on tab 0 when ads exist; otherwise up from
+			// Level 2 is the fourth button, used only on tab 0 when ads exist; otherwise up from
 			// the back button or level 1 jumps straight past it to the third button.
+			if (_btnLvlIdx == 0) {
+				_btnLvlIdx = 1;
+			}
 			if ((_btnLvlIdx <= 1 && !_hasAd && _selectIndex == 0) || (_btnLvlIdx <= 1 && _selectIndex > 0)) {
 				_btnLvlIdx = 2;
 			}

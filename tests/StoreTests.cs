@@ -69,7 +69,7 @@ public class StoreTests
     public void KeyFocusLeavesTheHiddenFourthSlotAfterATabChange()
     {
         GameRun g = AtGameOver(RuntimePlatform.Android);
-        g.Tap("button_moretokens").Key("UpArrow").Tap("button_right").Key("DownArrow").Key("Return");
+        g.Tap("button_moretokens").Key("DownArrow").Key("UpArrow").Tap("button_right").Key("DownArrow").Key("Return");
         Assert.False(g.Shows("IAP2_header"));
     }
 
