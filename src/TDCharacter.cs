@@ -725,7 +725,7 @@ public class TDCharacter : FContainer
 	                }
 	                else
 	                {
-	                    c.ApplyDamage(collisionDamage / 2);
+	                    this.ApplyDamage(collisionDamage / 2);
 	                    //set death message
 	                    TDGamePage.deathMessage = TDGamePage.deathByHeroCollisionMsgs[UnityEngine.Random.Range(0, TDGamePage.deathByHeroCollisionMsgs.Length)];
 	                }

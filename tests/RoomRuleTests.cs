@@ -32,6 +32,19 @@ public class RoomRuleTests
     }
 
     [Fact]
+    public void ALeaderThatRunsIntoItsOwnPartyDies()
+    {
+        GameRun g = RoomTests.InRoom();
+        TDCharacter leader = TDGamePage.instance._mainChar;
+        new TDLoot(TDLootType.PupGhost, 2).CollectedBy(leader);
+        new TDLoot(TDLootType.PupGhost, 3).CollectedBy(leader);
+        TDCharacter last = leader.prev.prev;
+        last.SetPosition(leader.x, leader.y);
+        leader.TestCharacterCollision(new List<TDCharacter>(), TDGamePage.instance._heroes);
+        Assert.False(leader.isAlive());
+    }
+
+    [Fact]
     public void ABulletIsTakenOffOnAHitOrAWall()
     {
         GameRun g = RoomTests.InRoom();
