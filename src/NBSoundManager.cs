@@ -53,14 +53,14 @@ public class NBSoundManager
 	
 	// sfx
 	public static void PlaySound( string resourceName, float volume ) {
-		// bail out early if muted
-		if( _sfxMuted )
-			return;
-		
 		// lazy init
 		if( _soundSource == null )
 			Init();
 			
+		// bail out early if muted
+		if( _sfxMuted )
+			return;
+		
 		// The cache key includes the prefix. For example, "Audio/" + "click" gives "Audio/click",
 		// so changing the prefix creates separate cache entries.
 		string soundResource = _resourcePrefix + resourceName;
@@ -96,13 +96,13 @@ public class NBSoundManager
 	}
 	
 	public static void PlayMusic( string resourceName, float volume ) {
-		// bail out early if muted
-		if( _musicMuted )
-			return;
-			
 		// lazy init
 		if( _musicSource == null )
 			Init();
+			
+		// bail out early if muted
+		if( _musicMuted )
+			return;
 			
 		string musicResource = _resourcePrefix + resourceName;
 		
