@@ -105,6 +105,11 @@ public class TDEventClient : MonoBehaviour {
             PlayerPrefs.SetString("TDEvent", www.text);
             TDGame.Log(www.text);
             currentEvent = new TDEvent();
+            if (SignalEventDownload != null)
+            {
+                SignalEventDownload(currentEvent);
+            }
+            SignalEventDownload = null;
 
             if (this.rank_loaded)
             {
@@ -203,7 +208,7 @@ public class TDEventClient : MonoBehaviour {
                 for (int i = 0; i < leaderboards.Count; i++)
                 {
                     TDEventLB leaderboard = leaderboards[i];
-                    if (leaderboard.type == TDEventLBType.Crew10Event || leaderboard.type == TDEventLBType.Global10Event)
+                    if (leaderboard.type == TDEventLBType.AllTime10 || leaderboard.type == TDEventLBType.Global10Event)
                     {
                         leaderboards.RemoveAt(i);
                         i--;
@@ -303,15 +308,14 @@ public class TDEventClient : MonoBehaviour {
 						SignalLBDownload(allTimeLB);
 					}
 				}
-				
-				SignalLBDownload = null;
-				this.LBDownloadType = TDEventLBType.None;
 			}
             
 	    } else {
 	       this.SignalError(true);
 	    }
 	    
+	    SignalLBDownload = null;
+	    this.LBDownloadType = TDEventLBType.None;
 	}
 	
 	IEnumerator WaitForDynamicLBRequest(WWW www) {
@@ -326,6 +330,8 @@ public class TDEventClient : MonoBehaviour {
 			if(dict.ContainsKey("response") && (string) dict["response"] == "BadGroup")
 			{
 				SignalNeedRegister(true);
+				SignalLBDownload = null;
+				this.LBDownloadType = TDEventLBType.None;
 			}
 			else
 			{
@@ -387,7 +393,7 @@ public class TDEventClient : MonoBehaviour {
                 for (int i = 0; i < leaderboards.Count; i++)
                 {
                     TDEventLB leaderboard = leaderboards[i];
-                    if(leaderboard.type == TDEventLBType.CrewEvent || leaderboard.type == TDEventLBType.GlobalEvent)
+                    if(leaderboard.type == TDEventLBType.CrewEvent || leaderboard.type == TDEventLBType.GlobalEvent || leaderboard.type == TDEventLBType.Crew10Event || leaderboard.type == TDEventLBType.AllTime)
                     {
                         leaderboards.RemoveAt(i);
                         i--;
@@ -571,12 +577,17 @@ public class TDEventClient : MonoBehaviour {
 			}
 	    } else {
            this.SignalError(true);
+           SignalLBDownload = null;
+           this.LBDownloadType = TDEventLBType.None;
 	    }
 	    
 	}
 	
-	IEnumerator WaitForUpdateScore(WWW www) {
+	IEnumerator WaitForUpdateScore(WWW www, int newScore) {
 	    yield return www;
+	    if (www.error == null) {
+	        PlayerPrefs.SetInt("TDEventHighScore", newScore);
+	    }
 	}
 	
 	public int eventHighScore
@@ -597,9 +608,7 @@ public class TDEventClient : MonoBehaviour {
 			string hash = NBUtils.CalculateMD5Hash(NBUtils.playerID() + "/" + currentEvent.eventID + "/" + newScore + "/" + salt.ToString() + _ss);
 			TDGame.Log(Uri.EscapeUriString(_eventHost + "event/addItem/"+NBUtils.playerID() + "/" + currentEvent.eventID + "/" + newScore + "/" + salt.ToString() + "/" + hash));
 			WWW www = new WWW(Uri.EscapeUriString(_eventHost + "event/addItem/"+NBUtils.playerID() + "/" + currentEvent.eventID + "/" + newScore + "/" + salt.ToString() + "/" + hash)); 
-			StartCoroutine(WaitForUpdateScore(www));
-			
-			PlayerPrefs.SetInt("TDEventHighScore", newScore);
+			StartCoroutine(WaitForUpdateScore(www, newScore));
 		}
 	}
 	
@@ -619,8 +628,8 @@ public class TDEventClient : MonoBehaviour {
 		string hash = NBUtils.CalculateMD5Hash(NBUtils.playerID() + "/" + crewName + "/" + salt.ToString() + _ss);
 		
 		
-		TDGame.Log(Uri.EscapeUriString(_eventHost + "crew/register/"+NBUtils.playerID() + "/" + crewName + "/" + salt.ToString() + "/" + hash));
-		WWW www = new WWW(Uri.EscapeUriString(_eventHost + "crew/register/"+NBUtils.playerID() + "/" + crewName + "/" + salt.ToString() + "/" + hash)); 
+		TDGame.Log(_eventHost + "crew/register/"+NBUtils.playerID() + "/" + Uri.EscapeDataString(crewName) + "/" + salt.ToString() + "/" + hash);
+		WWW www = new WWW(_eventHost + "crew/register/"+NBUtils.playerID() + "/" + Uri.EscapeDataString(crewName) + "/" + salt.ToString() + "/" + hash); 
 		StartCoroutine(WaitForEventRegister(www));
 	}
 

@@ -1048,11 +1048,6 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 		{
 			int enemyId = _eventClient.currentEvent.enemyIds[UnityEngine.Random.Range(0,_eventClient.currentEvent.enemyIds.Count)];
 			TDCharacter current = new TDCharacter(TDCharacterType.Enemy, enemyId);
-			// Each guild mob gets half a health point more than the one before, rounded down, so
-			// difficulty rises over time.
-			current.maxHealth += (int)(guildMobsSpawned * 0.5f);
-			current.ResetHealth();
-			guildMobsSpawned += 1;
 					
 			//handle leader, this will make followers stay config'd distance from leader
 			if (partySize > 1)
@@ -1063,6 +1058,11 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 					current = new TDCharacter(TDCharacterType.Enemy, enemyId);
 				}
 			}
+			// Each guild mob gets half a health point more than the one before, rounded down, so
+			// difficulty rises over time.
+			current.maxHealth += (int)(guildMobsSpawned * 0.5f);
+			current.ResetHealth();
+			guildMobsSpawned += 1;
 
 			//handle followers
 			if (i > 0 && last != null)

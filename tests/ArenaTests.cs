@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -29,7 +30,7 @@ public class ArenaTests
 
     static EventServer Server(int seconds = 3600)
     {
-        return new EventServer("EVENT_SALT_PLACEHOLDER", 2, 2, new[] { 1, 5 }, seconds);
+        return new EventServer("EVENT_SALT_PLACEHOLDER", 2, 2, new[] { 1, 3 }, seconds);
     }
 
     [Fact]
@@ -51,11 +52,17 @@ public class ArenaTests
             Assert.True(g.Shows("stagename_arena"));
             g.Tap("button_play").Frames(2).Page<TDGamePage>();
             Assert.True(TDGamePage.guildMode);
+            // Each guild mob has half a health point more than the one before, also when a pack
+            // rerolls the standing archer (type 3).
+            var enemies = (System.Collections.Generic.List<TDCharacter>)typeof(TDGamePage).GetField("_enemies", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TDGamePage.instance);
+            int first = enemies.Count, spawned = (int)typeof(TDGamePage).GetField("guildMobsSpawned", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TDGamePage.instance);
+            for (int i = 0; i < 100; i++) typeof(TDGamePage).GetMethod("SpawnQuestMob", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TDGamePage.instance, null);
+            for (int i = first; i < enemies.Count; i++)
+                Assert.Equal(new TDCharacter(TDCharacterType.Enemy, enemies[i].typeId).maxHealth + (int)((spawned + i - first) * 0.5f), enemies[i].maxHealth);
             TDGame.godMode = true;
             try { g.SteerUntil(() => TDGame.mobs >= 6); } finally { TDGame.godMode = false; }
             // More kills than the five mobs a guild room starts with: the event's enemies keep coming.
-            var enemies = (System.Collections.Generic.List<TDCharacter>)typeof(TDGamePage).GetField("_enemies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(TDGamePage.instance);
-            Assert.All(enemies, e => Assert.Contains(e.typeId, new[] { 1, 5 }));
+            Assert.All(enemies, e => Assert.Contains(e.typeId, new[] { 1, 3 }));
             int score = TDGame.mobs;
             g.Frames(900);
             Assert.True(TDGamePage._gameOver);
@@ -64,6 +71,15 @@ public class ArenaTests
             Assert.True(g.Shows("\"Guild rank #1   Your rank #1\""));
             Assert.Contains("#1 KNIGHTS " + PlayerPrefs.GetInt("TDEventHighScore"), g.Screen());
             Assert.True(PlayerPrefs.GetInt("TDEventHighScore") >= score);
+
+            // A score the server never gets is not kept as the high score.
+            int high = PlayerPrefs.GetInt("TDEventHighScore");
+            server.Stop();
+            TDEventClient client = (TDEventClient)Futile.instance.gameObject.GetComponent(typeof(TDEventClient));
+            client.submitScore(high + 1);
+            Thread.Sleep(500);
+            g.Frames(2);
+            Assert.Equal(high, PlayerPrefs.GetInt("TDEventHighScore"));
         }
         finally
         {
