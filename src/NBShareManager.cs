@@ -15,6 +15,10 @@ public class NBShareManager {
   public string pendingFile;
 
 	public void initTwitterAndroid() {
+		TwitterAndroidManager.twitterInitializedEvent -= instance.twitterAndroidInitComplete;
+		TwitterAndroidManager.requestFailedEvent -= instance.twitterAndroidFail;
+		TwitterAndroidManager.loginDidSucceedEvent -= instance.twitterAndroidLoginSuccess;
+		TwitterAndroidManager.loginDidFailEvent -= instance.twitterAndroidFail;
 		TwitterAndroidManager.twitterInitializedEvent += instance.twitterAndroidInitComplete;
 		TwitterAndroidManager.requestFailedEvent += instance.twitterAndroidFail;
 		TwitterAndroidManager.loginDidSucceedEvent += instance.twitterAndroidLoginSuccess;
@@ -146,7 +150,9 @@ public class NBShareManager {
     // Fixed name: each call overwrites the previous screenshot.
     File.WriteAllBytes(saveImagePath, imageBytes);
     
-    // let the gc clean up the screen shot texture and render target
+    // release the screen shot texture and render target; the gc does not free them
+    Object.Destroy(screenShotTexture);
+    Object.Destroy(screenRenderTexture);
     return saveImagePath;
   }
 

@@ -81,9 +81,9 @@ public class TDDialog : FContainer, FSingleTouchableInterface
             _button1.AddChild(btn1Lbl);
             _buttons.Add(_button1);
 
-            // Only exactly two names give a second button; a third name is ignored and one name
-            // keeps button 1 centred.
-            if (buttonNames.Length == 2)
+            // Two names give a second button; a third name is ignored and one name keeps button 1
+            // centred.
+            if (buttonNames.Length >= 2)
             {
                 _button1.x = (-_bg.textureRect.width / 2.0f) + _button1.sprite.width / 1.6f;
                 _button2 = new TDButton("dialog_button");

@@ -131,8 +131,11 @@ public class TDOptionsPage : TDPage
             _buttons.Add(_replayBtn);
             _replayBtn.SignalRelease += HandleReplayButton;
 
-            AddChild(_faceBtn);
-            AddChild(_faceLbl);
+            if(!PlayerPrefs.HasKey("replaydisabled"))
+            {
+                AddChild(_faceBtn);
+                AddChild(_faceLbl);
+            }
             _buttons.Add(_faceBtn);
         }
         // This handler is attached even when the face button was never added, so it only fires if
@@ -347,7 +350,7 @@ public class TDOptionsPage : TDPage
         {
             // The device model is appended so support requests identify the hardware alongside the
             // player ID.
-            Application.OpenURL("mailto:support@gamestudio.example?subject=Support Code&body=Support Code:\n" + NBUtils.playerID() + "\nDevice:\n" + SystemInfo.deviceModel);
+            Application.OpenURL("mailto:support@gamestudio.example?subject=" + Uri.EscapeDataString("Support Code") + "&body=" + Uri.EscapeDataString("Support Code:\n" + NBUtils.playerID() + "\nDevice:\n" + SystemInfo.deviceModel));
         }
     }
 

@@ -71,7 +71,7 @@ public class OptionsTests
         g.Tap("button_options").Frames(2).Tap("button_help");
         Assert.Contains(NBUtils.playerID(), TDDialogQueue.currentDialog()._msgLbl.text);
         g.Tap("Email");
-        Assert.Contains("OpenURL: mailto:support@gamestudio.example?subject=Support Code&body=Support Code:\n" + NBUtils.playerID(), g.log.ToString());
+        Assert.Contains("OpenURL: mailto:support@gamestudio.example?subject=Support%20Code&body=Support%20Code%3A%0A" + NBUtils.playerID() + "%0ADevice%3A%0A", g.log.ToString());
         g.Tap("button_restore");
         Assert.Contains("Restored purchases: ", g.log.ToString());
     }

@@ -15,6 +15,7 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+        public static void Destroy(Object obj) { }
     }
 
     public class Component : Object
