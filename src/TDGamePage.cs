@@ -1580,10 +1580,10 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 			_overScoreText.color = new Color(0, 1, 0, 1);
 			Tween c1 = new Tween(_overScoreText, 0.5f, new TweenConfig().floatProp("alpha", 0.25f));
 			Tween c11 = new Tween(_overScoreText, 0.5f, new TweenConfig().floatProp("alpha", 1));
-			TweenChain recordChain = chain = new TweenChain();
-			recordChain.setIterations(-1);
-			recordChain.append(c1).append(c11);
-			recordChain.play();
+			chain = new TweenChain();
+			chain.setIterations(-1);
+			chain.append(c1).append(c11);
+			chain.play();
 		}
 		else
 		{
