@@ -154,7 +154,7 @@ public class TDBullet : TDAnim
 				float radius = 2*_owner.bulletRadius;
 				myRect.height = radius;
 				myRect.width = radius;
-				onHit = (TDCharacter)_owner;
+				onHit = _owner;
 			}
 		}
 		
@@ -183,7 +183,7 @@ public class TDBullet : TDAnim
 			for(int k=0; k<len; k++)
 			{
 				TDCharacter target = colChars[k];
-				target.AttackedBy(_owner, (int)len);
+				target.AttackedBy(_owner, len);
 				onHit = target;
 			}
 		}

@@ -184,16 +184,16 @@ public class TDCharacter : FContainer
             // from the leader.
             _bodyFrameRate = 1.0f / (_runSpeed * 6);
             _armor = float.Parse(dict["armor"].ToString());
-            attackType = StringToAttackType((string)dict["attacktype"].ToString());
+            attackType = StringToAttackType(dict["attacktype"].ToString());
             
             //Optional configs
             if (dict.ContainsKey("name"))
             {
-                name = (string)dict["name"].ToString();
+                name = dict["name"].ToString();
             }
             if (dict.ContainsKey("description"))
             {
-                description = (string)dict["description"].ToString();
+                description = dict["description"].ToString();
             }
             if (dict.ContainsKey("cooldown"))
             {
@@ -214,7 +214,7 @@ public class TDCharacter : FContainer
             //bullettype
             if (dict.ContainsKey("bullettype"))
             {
-                bulletType = StringToBulletType((string)dict["bullettype"].ToString());
+                bulletType = StringToBulletType(dict["bullettype"].ToString());
             }
             if (dict.ContainsKey("damage"))
             {
@@ -226,11 +226,11 @@ public class TDCharacter : FContainer
             }
             if (dict.ContainsKey("movetype"))
             {
-                _moveType = StringToMoveType((string)dict["movetype"].ToString());
+                _moveType = StringToMoveType(dict["movetype"].ToString());
             }
             if (dict.ContainsKey("attackaffect"))
             {
-                attackAffect = StringToAffectType((string)dict["attackaffect"].ToString());
+                attackAffect = StringToAffectType(dict["attackaffect"].ToString());
             }
             if (dict.ContainsKey("animateon"))
             {
@@ -665,7 +665,7 @@ public class TDCharacter : FContainer
         
         for (int i = 0; i < baddies.Count; ++i)
         {
-            TDCharacter c = (TDCharacter) baddies[i];
+            TDCharacter c = baddies[i];
             if (c.isAlive() && c.alpha == 1)
             {
                 Rect charRect = c.collisionRect;
@@ -709,7 +709,7 @@ public class TDCharacter : FContainer
 	        }
 	        for (int i = 0; i < goodies.Count; ++i)
 	        {
-	            TDCharacter c = (TDCharacter) goodies[i];
+	            TDCharacter c = goodies[i];
 	            if (c == this || c == second || !c.isAlive()) continue;
 	            
 	            Rect charRect = c.collisionRect;
@@ -751,7 +751,7 @@ public class TDCharacter : FContainer
         
         for (int i = 0; i < enemies.Count; ++i)
         {
-            TDCharacter c = (TDCharacter) enemies[i];
+            TDCharacter c = enemies[i];
             if (c.isAlive())
             {
                 Rect charRect = c.collisionRect;

@@ -68,9 +68,9 @@ public class TDCrystalLabel : FContainer
                 digit.isVisible = true; // Show digit sprite
                 // Whole division by the divisor, e.g. 4071 with 1000 gives 4, then 71 remains for
                 // the next divisor of 100.
-                int digitValue = (int)((((int)newScore) - ((int)newScore) % divisor) / divisor); // Get the current digit for the divisor
+                int digitValue = (int)((newScore - newScore % divisor) / divisor); // Get the current digit for the divisor
                 if (digitValue >= 0 && digitValue < 10)
-                    digit.element = Futile.atlasManager.GetElementWithName(string.Concat("crystalnum_", digitValue, ""));
+                    digit.element = Futile.atlasManager.GetElementWithName("crystalnum_" + digitValue);
                 newScore = (int)(newScore % divisor); // Move to the next divisor
                 divisor /= 10;
                 digit.x = _width;

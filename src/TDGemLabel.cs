@@ -68,7 +68,7 @@ public class TDGemLabel : FContainer
 			
 				if(value >= 0 && value < 10)
 				{
-					digit.element = Futile.atlasManager.GetElementWithName("gems_" + value + "");
+					digit.element = Futile.atlasManager.GetElementWithName("gems_" + value);
 				}
 				
 				newScore = (int)(newScore % factor);

@@ -356,7 +356,7 @@ public class TDResultPage : TDPage
 
 		FSprite numlabel = new FSprite("stagename_" + (guildMode ? "arena" : (TDGame.StageNumber() + 1).ToString()));
 
-		FSprite prestieglabel = new FSprite("stage_" + TDGame.PrestiegeNumber() + "");
+		FSprite prestieglabel = new FSprite("stage_" + TDGame.PrestiegeNumber());
 
 		_roomLbl.AddChild(numlabel);
 		_roomLbl.AddChild(prestieglabel);

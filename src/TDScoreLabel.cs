@@ -40,7 +40,7 @@ public class TDScoreLabel : FContainer {
 		}
 		_score = newScore;
 
-		int unit = (int)10;
+		int unit = 10;
 		// Finds the first power of ten above the score, e.g. 345 stops at 1000; dividing back
 		// gives 100, the leading digit's unit.
 		for (; unit <= newScore && unit <= Mathf.Pow(10, _maxDigits); unit *= 10) {
@@ -55,7 +55,7 @@ public class TDScoreLabel : FContainer {
 				digit.isVisible = true;
 				// With 345 and unit 100 this gives 3, then 45 remains.
 				int newDigit = (newScore - newScore % unit) / unit;
-				digit.element = Futile.atlasManager.GetElementWithName("score_" + newDigit + string.Empty);
+				digit.element = Futile.atlasManager.GetElementWithName("score_" + newDigit);
 				newScore %= unit;
 				unit /= 10;
 				digit.x = _width;
