@@ -1272,8 +1272,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 				for (int i = 0; i < parties.Length; i++)
 					TDGame.party.Add(Int32.Parse(parties[i]));
 				
-				Dictionary<string, object> dict2 = new Dictionary<string, object>();
-				TDGame.instance.GoToPage(TDPageType.ResultPage, dict2);
+				TDGame.instance.GoToPage(TDPageType.ResultPage, new Dictionary<string, object>());
 			}
 		}
 		else
@@ -1904,8 +1903,7 @@ public class TDGamePage : TDPage, FSingleTouchableInterface
 				}
 				else
 				{
-					Dictionary<string, object> dict4 = new Dictionary<string, object>();
-					TDGame.instance.GoToPage(TDPageType.ResultPage, dict4);
+					TDGame.instance.GoToPage(TDPageType.ResultPage, new Dictionary<string, object>());
 
 				}
 			}
