@@ -16,7 +16,7 @@ public class RoomRuleTests
     [Fact]
     public void AHeroLeaderDiesAtAWallAndAnEnemyLeaderTurns()
     {
-        GameRun g = RoomTests.InRoom();
+        RoomTests.InRoom();
         TDCharacter hero = TDGamePage.instance._mainChar;
         TDMap map = hero.map;
         TDCharacter rat = Enemy(map, 1, 970, -300, TDCharacterDir.Right);
@@ -34,7 +34,7 @@ public class RoomRuleTests
     [Fact]
     public void ALeaderThatRunsIntoItsOwnPartyDies()
     {
-        GameRun g = RoomTests.InRoom();
+        RoomTests.InRoom();
         TDCharacter leader = TDGamePage.instance._mainChar;
         new TDLoot(TDLootType.PupGhost, 2).CollectedBy(leader);
         new TDLoot(TDLootType.PupGhost, 3).CollectedBy(leader);
@@ -47,7 +47,7 @@ public class RoomRuleTests
     [Fact]
     public void ABulletIsTakenOffOnAHitOrAWall()
     {
-        GameRun g = RoomTests.InRoom();
+        RoomTests.InRoom();
         TDMap map = TDGamePage.instance._mainChar.map;
         TDCharacter archer = new TDCharacter(TDCharacterType.Hero, 2);
         archer.SetPosition(200, -200);
@@ -76,7 +76,7 @@ public class RoomRuleTests
     [Fact]
     public void EachKindOfLootHasItsEffect()
     {
-        GameRun g = RoomTests.InRoom();
+        RoomTests.InRoom();
         TDCharacter leader = TDGamePage.instance._mainChar;
         leader.ApplyDamage(30);
         float health = leader.health;

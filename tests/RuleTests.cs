@@ -27,7 +27,7 @@ public class GameStateRuleTests
     [Fact]
     public void RoomScoresAndTheirInverse()
     {
-        GameRun g = new GameRun();
+        new GameRun();
         Assert.Equal(0, TDGame.instance.ScoreAtLevel(1));
         Assert.Equal(25, TDGame.instance.ScoreAtLevel(2));
         Assert.Equal(90, TDGame.instance.ScoreAtLevel(4));

@@ -22,7 +22,6 @@ public class EventServer
     readonly int _stage, _hero, _seconds;
     readonly int[] _enemies;
     readonly Dictionary<string, string> _crews = new Dictionary<string, string>();
-    readonly Dictionary<string, int> _allTime = new Dictionary<string, int>();
     readonly List<Event> _ended = new List<Event>();
     readonly HashSet<string> _rewarded = new HashSet<string>();
     Event _current;
